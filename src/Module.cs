@@ -98,8 +98,6 @@ internal partial class Module {
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern float my_sin(float p0);
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern int _ftol(float p0);
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern float pow2(float p0);
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern float my_sqrt(float p0);
@@ -282,9 +280,9 @@ internal partial class Module {
 		// example the decimal separator.
 		System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
 		System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
-		// Windows Forms needs a single-threaded apartment, and it must be set before Run creates
-		// any window.
-		System.Threading.Thread.CurrentThread.ApartmentState = System.Threading.ApartmentState.STA;
+		// Windows Forms needs a single-threaded apartment. [STAThread] on Main already sets it, and
+		// a started thread may not be set again.
+		if (System.Threading.Thread.CurrentThread.ApartmentState != System.Threading.ApartmentState.STA) System.Threading.Thread.CurrentThread.ApartmentState = System.Threading.ApartmentState.STA;
 		System.Windows.Forms.Application.Run(new Buzzic.Form1());
 		return 0;
 	}

@@ -198,7 +198,7 @@ namespace Buzzic
 
 			// correct
 			if(*v < r)
-				*v=(SByte)(((SByte)*v)+1);
+				*v=(SByte)(((SByte)(*v))+1);
 		}
 
 		private void btnBytePatterns_Click(object sender, System.EventArgs e)

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Buzzic
+{
+	public class OutputAnalyzer : Form
+	{
+	}
+}
