@@ -94,14 +94,6 @@ internal partial class Module {
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* p0);
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern float my_fabs(float p0);
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern float my_sin(float p0);
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern float pow2(float p0);
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-	public static extern float my_sqrt(float p0);
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int SetEvent(void* p0);
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CloseHandle(void* p0);
@@ -147,7 +139,29 @@ internal partial class Module {
 		return -((double)(NumSamples - Index) / NumSamples);
 	}
 
-	public static unsafe void CompileOperation(Operation* op, sbyte* stack, int* count) { }
+	public static unsafe void CompileOperation(Operation* op, sbyte* stack, int* count) {
+		switch (op->type) {
+		case 0: CompilePushStream((PushStreamOperation*)op, stack, count); break;
+		case 1: CompilePushConst((PushConstOperation*)op, stack, count); break;
+		case 2: CompilePushNote((PushNoteOperation*)op, stack, count); break;
+		case 3: CompilePushTime((PushTimeOperation*)op, stack, count); break;
+		case 4: CompileOscSin((OscSinOperation*)op, stack, count); break;
+		case 5: CompileOscSaw((OscSawOperation*)op, stack, count); break;
+		case 6: CompileOscNoise((OscNoiseOperation*)op, stack, count); break;
+		case 7: CompileOscExp((OscExpOperation*)op, stack, count); break;
+		case 8: CompileCompress((CompressOperation*)op, stack, count); break;
+		case 9: CompileMul((MulOperation*)op, stack, count); break;
+		case 10: CompileAdd((AddOperation*)op, stack, count); break;
+		case 11: CompileAdsr((AdsrOperation*)op, stack, count); break;
+		case 12:
+		case 13: CompileFilter((FilterOperation*)op, stack, count); break;
+		case 15: CompilePan((PanOperation*)op, stack, count); break;
+		case 16: CompileEcho((EchoOperation*)op, stack, count); break;
+		case 17: CompilePushCurrent((PushCurrentOperation*)op, stack, count); break;
+		case 18: CompileOscSinG((OscSinGOperation*)op, stack, count); break;
+		case 19: CompileOscSawG((OscSawGOperation*)op, stack, count); break;
+		}
+	}
 
 	/// <summary>
 	/// Every Compile method writes an opcode byte at stack[0], then its operands, and sets count to

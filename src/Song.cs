@@ -48,6 +48,21 @@ internal partial class Module {
 		return (Operation*)ins->ops + index;
 	}
 
+	public static unsafe string GetInstrumentName(Instrument* ins) {
+		return new string(ins->name);
+	}
+
+	/// <summary>
+	/// Stores the name zero-terminated, cut to 127 characters.
+	/// </summary>
+	public static unsafe void SetInstrumentName(Instrument* ins, string name) {
+		int n = Math.Min(name.Length, 127);
+		for (int i = 0; i < n; i++) {
+			ins->name[i] = (sbyte)name[i];
+		}
+		ins->name[n] = 0;
+	}
+
 	/// <summary>
 	/// A stream value at song step p: v >= 0 is itself; v < 0 reads byte sequence -1 - v at row
 	/// p / 16 and from its pattern the row p % 16. Empty cells, missing sequences and p < 0 give 0.
