@@ -9,6 +9,7 @@ namespace Buzzic
 		private void menuItem7_Click(object sender, System.EventArgs e) { }
 		private void menuItem8_Click(object sender, System.EventArgs e) { }
 		private void SwapInstruments(int a, int b) { }
+		private void RebuildInstrumentBoxes() { }
 		private void panelByte_Paint(object sender, PaintEventArgs e) { }
 		private void btnAddByteSequence_Click(object sender, System.EventArgs e) { }
 		private void btnRemoveByteSequence_Click(object sender, System.EventArgs e) { }
