@@ -243,6 +243,8 @@ namespace Buzzic
 			this.timer1.Interval = 100;
 			this.timer1.Enabled = true;
 			this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+			this.openFileDialog1.Filter = "Buzzic songs (*.bzc)|*.bzc";
+			this.saveFileDialog1.Filter = "Buzzic songs (*.bzc)|*.bzc";
 			this.saveFileDialog2.Filter = "WAV files (*.wav)|*.wav";
 			this.saveFileDialog2.Title = "Write WAV";
 			this.ClientSize = new System.Drawing.Size(792, 540);
