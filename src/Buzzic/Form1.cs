@@ -303,7 +303,7 @@ namespace Buzzic
 			if(p.Y/CELL_Y == 0)
 			{
 				// header
-				int sequence = p.X/CELL_X-1;
+				int sequence = p.X/CELL_X+byteScrollHor.Value-1;
 				
 				if(sequence >= 0 && sequence < Module.g_byteSequencesCount)
 				{
