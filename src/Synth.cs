@@ -98,7 +98,13 @@ internal partial class Module {
 			return roots == 0 ? "no root operation: every output is connected, so there is a loop" : "more than one root operation (an output left unconnected)";
 		}
 		int maxDepth = 0;
-		string error = CompileNode(ins, root, new bool[ins->opCount], 0, ref maxDepth);
+		// 1 while an operation's inputs are being compiled, 2 once it is; one never reached
+		// feeds only operations that feed it back, a loop apart from the root.
+		int[] state = new int[ins->opCount];
+		string error = CompileNode(ins, root, state, 0, ref maxDepth);
+		if (error == null && Array.IndexOf(state, 0) >= 0) {
+			error = "the operations form a loop";
+		}
 		if (error == null && maxDepth > MAX_STACK) {
 			error = "the stack is deeper than " + MAX_STACK;
 		}
@@ -109,11 +115,11 @@ internal partial class Module {
 		return error;
 	}
 
-	static unsafe string CompileNode(Instrument* ins, int index, bool[] visiting, int depth, ref int maxDepth) {
-		if (visiting[index]) {
+	static unsafe string CompileNode(Instrument* ins, int index, int[] state, int depth, ref int maxDepth) {
+		if (state[index] == 1) {
 			return "the operations form a loop";
 		}
-		visiting[index] = true;
+		state[index] = 1;
 		Operation* op = GetOperation(ins, index);
 		OpKind kind = OpKindOf(op->type);
 		for (int k = 0; k < kind.Inputs; k++) {
@@ -121,7 +127,7 @@ internal partial class Module {
 			if (from < 0 || from >= ins->opCount) {
 				return "input " + (k + 1) + " of " + kind.Name + " is not connected";
 			}
-			string error = CompileNode(ins, from, visiting, depth + k, ref maxDepth);
+			string error = CompileNode(ins, from, state, depth + k, ref maxDepth);
 			if (error != null) {
 				return error;
 			}
@@ -136,7 +142,7 @@ internal partial class Module {
 		}
 		ins->programLen += count;
 		maxDepth = Math.Max(maxDepth, depth + Math.Max(1, kind.Inputs));
-		visiting[index] = false;
+		state[index] = 2;
 		return null;
 	}
 

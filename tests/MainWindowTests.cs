@@ -6,6 +6,7 @@ using static Buzzic.Tests.TestUtil;
 
 namespace Buzzic.Tests
 {
+	[Collection("song")]
 	public class MainWindowTests
 	{
 		[Fact]
