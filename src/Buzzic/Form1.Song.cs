@@ -71,6 +71,9 @@ namespace Buzzic
 			Module.SetInstrumentName(Module.g_instruments + (int)tb.Tag,tb.Text);
 		}
 
+		// Small enough that "Sequence N" fits a column; longer names are cut at its edge.
+		private Font nameFont = new Font(Control.DefaultFont.FontFamily,7f);
+
 		private void panelByte_Paint(object sender, PaintEventArgs e)
 		{
 			Graphics g = e.Graphics;
@@ -82,7 +85,9 @@ namespace Buzzic
 
 			for(int c = 1; c < cols; c++)
 			{
-				g.DrawString(byteSequenceNames[c+byteScrollHor.Value-1],font,Brushes.Black,new RectangleF(c*CELL_X,0,CELL_X,CELL_Y));
+				g.SetClip(new Rectangle(c*CELL_X,0,CELL_X,CELL_Y));
+				g.DrawString(byteSequenceNames[c+byteScrollHor.Value-1],nameFont,Brushes.Black,c*CELL_X,1);
+				g.ResetClip();
 				g.DrawLine(Pens.Silver,c*CELL_X,0,c*CELL_X,panelByte.Height);
 			}
 			g.DrawLine(Pens.Silver,0,CELL_Y,panelByte.Width,CELL_Y);
