@@ -72,12 +72,12 @@ namespace Buzzic
 			this.panelPattern.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.panelPattern.ContextMenu = this.contextMenu1;
 			this.panelPattern.Location = new System.Drawing.Point(8, 112);
-			this.panelPattern.Size = new System.Drawing.Size(128, 210);
+			this.panelPattern.Size = new System.Drawing.Size(128, 236);
 			this.panelPatternNotes.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.panelPatternNotes.ContextMenu = this.contextMenu1;
 			this.panelPatternNotes.Location = new System.Drawing.Point(144, 112);
-			this.panelPatternNotes.Size = new System.Drawing.Size(128, 210);
-			this.lblRem.Location = new System.Drawing.Point(8, 328);
+			this.panelPatternNotes.Size = new System.Drawing.Size(128, 236);
+			this.lblRem.Location = new System.Drawing.Point(8, 354);
 			this.lblRem.Size = new System.Drawing.Size(264, 42);
 			this.lblRem.Text = "Notes: Z-M, Q-U; Ctrl+I / Ctrl+D: insert / delete row; Shift+click: mark for interpolation";
 			this.contextMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
@@ -86,7 +86,7 @@ namespace Buzzic
 			this.menuItemCopyPattern.Click += new System.EventHandler(this.menuItemCopyPattern_Click);
 			this.menuItemPastePattern.Text = "Paste pattern";
 			this.menuItemPastePattern.Click += new System.EventHandler(this.menuItemPastePattern_Click);
-			this.ClientSize = new System.Drawing.Size(280, 376);
+			this.ClientSize = new System.Drawing.Size(280, 402);
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 				this.label1, this.cmbCurPattern, this.btnAddPattern, this.btnRemovePattern, this.pbRename, this.btnInterpolate,
 				this.label4, this.dfOctave, this.label2, this.label3, this.panelPattern, this.panelPatternNotes, this.lblRem});

@@ -234,12 +234,12 @@ namespace Buzzic
 				ttb.SelectAll();
 				e.Handled = true;
 			}
-			if(e.KeyValue == (int)(Keys.D) && e.Control == true)
+			if(e.KeyCode == Keys.D && e.Control == true)
 			{
 				RemoveLine(tabno);
 				e.Handled = true;
 			}
-			if(e.KeyValue == (int)(Keys.I) && e.Control == true)
+			if(e.KeyCode == Keys.I && e.Control == true)
 			{
 				AddLine(tabno);
 				e.Handled = true;
@@ -305,12 +305,13 @@ namespace Buzzic
 				ttb.SelectAll();
 				e.Handled = true;
 			}
-			if(e.KeyValue == (int)(Keys.D) && e.Control == true)
+			if(e.KeyCode == Keys.D && e.Control == true)
 			{
 				RemoveLine(tabno);
-				e.Handled = true;
+				// Else tb1_KeyPress would clear the row that moved up.
+				e.SuppressKeyPress = true;
 			}
-			if(e.KeyValue == (int)(Keys.I) && e.Control == true)
+			if(e.KeyCode == Keys.I && e.Control == true)
 			{
 				AddLine(tabno);
 				e.Handled = true;
