@@ -202,7 +202,8 @@ namespace Buzzic
 				}
 			}
 			RefreshPatterns(-1);
-			Owner.Refresh();
+			// Mono's Owner.Refresh() repaints only the form's direct children, not the nested grid.
+			((Form1)Owner).RedrawByteSequences();
 		}
 
 		private void menuItemPastePattern_Click(object sender, System.EventArgs e)

@@ -121,7 +121,7 @@ namespace Buzzic
 				}
 		}
 
-		private void RedrawByteSequences()
+		internal void RedrawByteSequences()
 		{
 			panelByte.Invalidate();
 			// Update repaints at once instead of waiting for the next paint message.
