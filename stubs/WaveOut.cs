@@ -90,8 +90,9 @@ internal partial class Module {
 				}
 				wavehdr_tag* hdr = (wavehdr_tag*)device.queue.Peek();
 				device.playedUntil = Math.Max(device.playedUntil, device.clock.Elapsed.TotalSeconds) + (double)hdr->dwBufferLength / device.bytesPerSecond;
-				double wait = device.playedUntil - device.clock.Elapsed.TotalSeconds;
-				if (wait > 0) {
+				double wait;
+				// A write wakes this early: wait on until the buffer has played, unless it was reset.
+				while ((wait = device.playedUntil - device.clock.Elapsed.TotalSeconds) > 0 && device.queue.Count > 0 && device.queue.Peek() == (IntPtr)hdr) {
 					Monitor.Wait(device, TimeSpan.FromSeconds(wait));
 				}
 				if (device.queue.Count > 0 && device.queue.Peek() == (IntPtr)hdr) {
