@@ -62,17 +62,21 @@ namespace Buzzic
 
 				WaitDone(hdr + cur, ev);
 				short* pcm = (short*)hdr[cur].lpData;
+				float peak = 0, masterPeak = 0;
 				for(int i = 0; i < stepLen * 2; i++)
 				{
 					float v = mix[i];
-					maxSampleVol = Math.Max(maxSampleVol, Math.Abs(v));
+					peak = Math.Max(peak, Math.Abs(v));
 					v *= Module.g_masterVolume;
-					maxMasterVol = Math.Max(maxMasterVol, Math.Abs(v));
+					masterPeak = Math.Max(masterPeak, Math.Abs(v));
 					mix[i] = v = Module.CutLevel(v, 1);
 					pcm[i] = (short)(v * 32767);
 					if(wav != null)
 						wav.Write(pcm[i]);
 				}
+				// The peaks of the latest step, before and after the master volume.
+				maxSampleVol = peak;
+				maxMasterVol = masterPeak;
 				Module.waveOutWrite(hwo, hdr + cur, (uint)sizeof(wavehdr_tag));
 				if(wav != null)
 					wavSize += stepLen * 4;
@@ -139,9 +143,7 @@ namespace Buzzic
 			lblWAVWrite.Text = wav != null ? "Writing WAV" : writeToWAV ? "WAV on next play" : "";
 			if(playThread != null)
 			{
-				// Peaks since the last tick, before and after the master volume.
 				lblSoundInfo.Text = string.Format("Peak {0:0.00}\nMaster {1:0.00}", maxSampleVol, maxMasterVol);
-				maxSampleVol = maxMasterVol = 0;
 				if(freqAnalyzer != null)
 					freqAnalyzer.Invalidate();
 				if(outAnalyzer != null)

@@ -62,7 +62,9 @@ namespace Buzzic
 				g.DrawLine(Pens.Gray, X(hz), h, X(hz), h + 3);
 				g.DrawString(hz < 1000 ? hz.ToString() : hz / 1000 + "k", Font, Brushes.White, X(hz) - 8, h + 1);
 			}
-			g.DrawString("Peak " + Math.Round(Module.Index_to_frequency(n, (uint)peak) * 44100) + " Hz", Font, Brushes.White, 4, 4);
+			// Not for silence (under -80 dB).
+			if(mag[peak] > 1e-4)
+				g.DrawString("Peak " + Math.Round(Module.Index_to_frequency(n, (uint)peak) * 44100) + " Hz", Font, Brushes.White, 4, 4);
 		}
 	}
 }
