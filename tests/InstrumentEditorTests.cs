@@ -38,9 +38,9 @@ namespace Buzzic.Tests
 			{
 				Drop(editor, "Const", 10, 10);
 				Drop(editor, "Sin", 10, 100);
-				// Const's output is at the middle of its bottom edge (box 100 wide, two rows of 15);
+				// Const's output is at the middle of its bottom edge (box 100 wide, two rows of 18);
 				// Sin's one input at the middle of its top edge.
-				Mouse(editor, "pic_MouseDown", MouseButtons.Left, 60, 40);
+				Mouse(editor, "pic_MouseDown", MouseButtons.Left, 60, 46);
 				Mouse(editor, "pic_MouseMove", MouseButtons.Left, 60, 70);
 				Mouse(editor, "pic_MouseUp", MouseButtons.Left, 60, 100);
 				// Sin's name row drags the box.
@@ -73,9 +73,9 @@ namespace Buzzic.Tests
 				Call(editor, "menuItemDelete_Click", null, null);
 				Assert.Equal(4, Module.g_instruments->opCount);
 				Assert.Equal(new[] { 4, -1, 1, 9, 0, 1, 3 }, new[] { Op(0)->type, Op(0)->input[0], Op(1)->type, Op(2)->type, Op(2)->input[0], Op(2)->input[1], Op(3)->type });
-				// The connection from Time's output (350, 115) into Mul's second input (166, 200), pressed at its middle.
+				// The connection from Time's output (350, 118) into Mul's second input (166, 200), pressed at its middle.
 				Op(2)->input[1] = 3;
-				Mouse(editor, "pic_MouseDown", MouseButtons.Right, 258, 157);
+				Mouse(editor, "pic_MouseDown", MouseButtons.Right, 258, 159);
 				Call(editor, "menuItemDelete_Click", null, null);
 				Assert.Equal(new[] { 4, 0, -1 }, new[] { Module.g_instruments->opCount, Op(2)->input[0], Op(2)->input[1] });
 				editor.Close();

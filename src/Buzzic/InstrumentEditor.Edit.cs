@@ -9,7 +9,7 @@ namespace Buzzic
 	{
 		// Box geometry, in canvas coordinates (the panel's plus the scroll bars' values).
 		private const int BoxWidth = 100;
-		private const int RowHeight = 15;
+		private const int RowHeight = 18;
 		private const int PortRadius = 4;
 
 		// OperationEditData.type: what a point hits.
@@ -182,10 +182,10 @@ namespace Buzzic
 				Rectangle r = this.BoxOf(op);
 				g.FillRectangle((i == this.focusedOper) ? Brushes.LightYellow : Brushes.Gainsboro, r);
 				g.DrawRectangle((i == this.focusedOper) ? Pens.Red : Pens.Black, r);
-				g.DrawString(kind.Name, this.pic.Font, Brushes.Black, r.X + 2, r.Y + 1);
+				g.DrawString(kind.Name, this.pic.Font, Brushes.Black, r.X + 2, r.Y + 2);
 				for (int k = 0; k < kind.Params.Length; k++)
 				{
-					g.DrawString(kind.Params[k] + ": " + this.ParamText(op, k), this.pic.Font, Brushes.Navy, r.X + 2, r.Y + 1 + RowHeight * (k + 1));
+					g.DrawString(kind.Params[k] + ": " + this.ParamText(op, k), this.pic.Font, Brushes.Navy, r.X + 2, r.Y + 2 + RowHeight * (k + 1));
 				}
 				for (int k = -1; k < kind.Inputs; k++)
 				{
