@@ -9,7 +9,11 @@ namespace Buzzic
 	{
 		// The C expression of each opcode: {0}... are its inputs, then its operand bytes; {9} is its
 		// place in the program, where the filters keep their state.
-		private static readonly string[] opFormats = { "(SV({0}) * 0.01f)", "{0}", "Nf(N + {0})", "X", "(float)sin({0} * T)", "Saw({0} * T)", "Noise(I)", "(float)pow(2, -({0}) * T)", "Cmp({0}, {1}, {2})", "({0} * {1})", "({0} + {1})", "Adsr({0}, {1}, {2}, {3}, {4})", "Flt({0}, {1}, {2}, {9}, 0)", "Flt({0}, {1}, {2}, {9}, 1)", "", "Pan({0}, {1})", "Echo({0}, {1}, {2}, {3})", "B[I * 2 + C]", "(float)sin({0} * TG)", "Saw({0} * TG)" };
+		private static readonly string[] opFormats = {
+			"(SV({0}) * 0.01f)", "{0}", "Nf(N + {0})", "X", "(float)sin({0} * T)", "Saw({0} * T)", "Noise(I)",
+			"(float)pow(2, -({0}) * T)", "Cmp({0}, {1}, {2})", "({0} * {1})", "({0} + {1})", "Adsr({0}, {1}, {2}, {3}, {4})",
+			"Flt({0}, {1}, {2}, {9}, 0)", "Flt({0}, {1}, {2}, {9}, 1)", "", "Pan({0}, {1})", "Echo({0}, {1}, {2}, {3})",
+			"B[I * 2 + C]", "(float)sin({0} * TG)", "Saw({0} * TG)" };
 		private static readonly int[] opOperands = { 1, 4, 1, 0, 0, 0, 0, 0, 2, 0, 0, 4, 0, 0, 0, 0, 3, 0, 0, 0 };
 
 		private const string cHelpers = @"
@@ -33,7 +37,7 @@ static float Pan(float v, float p) { return v * sqrtf(C ? p : 1 - p); }
 static float Noise(unsigned x)
 {
 	x ^= x << 13;
-	return 1 - (float)((x * x * 15731 + 789221) * x - 771171059 & 0x7fffffff) * 9.313226e-10f;
+	return 1 - (float)(((x * x * 15731 + 789221) * x - 771171059) & 0x7fffffff) * 9.313226e-10f;
 }
 
 /* resonant low pass (hp: the signal less it); its state is kept per program place and channel */
@@ -184,12 +188,6 @@ static DWORD WINAPI Play(LPVOID arg)
 			return "{" + String.Join(", ", s) + "}";
 		}
 
-		// Frames of the mix buffer (placeholder until the player lands).
-		private static int MixFrames()
-		{
-			return 256 * Module.g_stepLength;
-		}
-
 		/// <summary>
 		/// Decodes the instrument's program into one C expression: each opcode pops the expressions
 		/// of its inputs from opStack and pushes its own.
@@ -224,7 +222,7 @@ static DWORD WINAPI Play(LPVOID arg)
 			StringBuilder c = new StringBuilder("/* generated player of the song */\n#include <math.h>\n#include <string.h>\n\n");
 			c.Append("#define NI " + ni + "\n#define NP " + np + "\n#define NS " + ns + "\n#define STEP " + Module.g_stepLength);
 			c.Append("\n#define FIRST " + startSeq * 16 + "\n#define LAST " + (endSeq * 16 + 15) + "\n#define VOL " + CFloat(Module.g_masterVolume));
-			c.Append("\n#define MIX " + MixFrames() + "\n#define SONG_FRAMES ((LAST - FIRST + 1) * STEP)\n");
+			c.Append("\n/* the mix buffer reaches the longest note; later echoes are cut, as in the program */\n#define MIX (128 * STEP)\n#define SONG_FRAMES ((LAST - FIRST + 1) * STEP)\n");
 			for(int i = 0; i < ni; i++)
 				maxLen = Math.Max(maxLen, Module.g_instruments[i].programLen);
 			c.Append("#define PL " + maxLen + "\n\nstatic const signed char pat[NP][16] = {");
