@@ -176,7 +176,7 @@ static DWORD WINAPI Play(LPVOID arg)
 
 		private static string CFloat(float v)
 		{
-			string s = v.ToString("G9", CultureInfo.InvariantCulture);
+			string s = v.ToString("R", CultureInfo.InvariantCulture);
 			return s + (s.IndexOfAny(new char[] { '.', 'E' }) < 0 ? ".0f" : "f");
 		}
 
