@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 using static Buzzic.Tests.TestUtil;
 using static Module;
@@ -29,35 +31,20 @@ namespace Buzzic.Tests
 			var p = Process.Start(new ProcessStartInfo("sh", "-c \"gcc -o s s.c -lm && ./s\"") { WorkingDirectory = dir });
 			p.WaitForExit();
 			Assert.Equal(0, p.ExitCode);
-			byte[] raw = File.ReadAllBytes(dir + "/s.raw");
-			short[] s = new short[raw.Length / 2];
-			Buffer.BlockCopy(raw, 0, s, 0, raw.Length);
-			return s;
+			return Read(dir + "/s.raw", 0);
 		}
 
-		// The song as design.md's "Playing" mixes it, rows 1 to 2.
-		static short[] Mix(int mixFrames)
+		static short[] Read(string file, int skip)
 		{
-			int step = g_stepLength, n = 0;
-			short[] o = new short[32 * step * 2];
-			float[] mix = new float[mixFrames * 2];
-			fixed (float* b = mix)
-				for (int p = 16; p < 48; p++)
-				{
-					for (int i = 0; i < g_instrumentCount; i++)
-						RenderNote(g_instruments + i, p, b, mixFrames);
-					for (int i = 0; i < step * 2; i++)
-						o[n++] = (short)(CutLevel(mix[i] * g_masterVolume, 1) * 32767);
-					Array.Copy(mix, step * 2, mix, 0, mix.Length - step * 2);
-					Array.Clear(mix, mix.Length - step * 2, step * 2);
-				}
-			return o;
+			byte[] raw = File.ReadAllBytes(file);
+			short[] s = new short[(raw.Length - skip) / 2];
+			Buffer.BlockCopy(raw, skip, s, 0, s.Length * 2);
+			return s;
 		}
 
 		[Fact]
 		public void GeneratedCodeRendersAsTheProgram()
 		{
-			g_stepLength = 2205;
 			g_masterVolume = 0.8f;
 			g_bytePatternsCount = 2;
 			g_bytePatterns[0] = new sbyte[] { 45, 0, 0, 0, 52, 0, 0, 0, 57, 0, 0, 0, 50, 0, 0, 0 };
@@ -80,8 +67,11 @@ namespace Buzzic.Tests
 			using (var form = new Form1())
 			using (var codeGen = new CodeGen())
 			{
-				foreach (string f in new[] { "startSeq", "endSeq" })
-					typeof(Form1).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, f == "endSeq" ? 2 : 1);
+				Action<string, object> set = (f, v) => typeof(Form1).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, v);
+				form.Show();
+				Field<NumericUpDown>(form, "dfBPM").Value = 300;
+				set("startSeq", 1);
+				set("endSeq", 2);
 				Assert.True((bool)Call(form, "RecompileInstruments"));
 				codeGen.GenerateCode += (s, e) => Call(form, "GenerateCode", s, e);
 				codeGen.Show();
@@ -90,7 +80,12 @@ namespace Buzzic.Tests
 				codeGen.cbExpandInstrument.Checked = true;
 				Assert.DoesNotContain("switch (g[", codeGen.dfCode.Text);
 				short[] expanded = Run(dir, codeGen.dfCode.Text);
-				short[] own = Mix(128 * g_stepLength);
+				// The program's own WAV output of the same range.
+				set("writeToWAV", true);
+				Field<SaveFileDialog>(form, "saveFileDialog2").FileName = dir + "/s.wav";
+				Call(form, "btnPlay_Click", form, EventArgs.Empty);
+				Field<Thread>(form, "playThread").Join();
+				short[] own = Read(dir + "/s.wav", 44);
 				double song = 0, d = 0;
 				Assert.Equal(own.Length * 2, plain.Length + expanded.Length);
 				for (int i = 0; i < own.Length; i++)
@@ -100,6 +95,7 @@ namespace Buzzic.Tests
 				}
 				Assert.True(song > 0 && d < song * 1e-4, d / song + "");
 				codeGen.Close();
+				form.Close();
 			}
 			Directory.Delete(dir, true);
 		}
