@@ -213,6 +213,24 @@ internal partial class Module {
 		return written;
 	}
 
+	/// <summary>
+	/// Opens the sound device for 16-bit stereo at SAMPLE_RATE; as each buffer is done the device
+	/// calls waveOutProc, which sets the event ev.
+	/// </summary>
+	public static unsafe HWAVEOUT__* OpenWaveOut(void* ev) {
+		tWAVEFORMATEX format = new tWAVEFORMATEX();
+		format.wFormatTag = 1;
+		format.nChannels = 2;
+		format.nSamplesPerSec = SAMPLE_RATE;
+		format.wBitsPerSample = 16;
+		format.nBlockAlign = 4;
+		format.nAvgBytesPerSec = SAMPLE_RATE * 4;
+		HWAVEOUT__* hwo;
+		// WAVE_MAPPER, CALLBACK_FUNCTION.
+		waveOutOpen(&hwo, 0xFFFFFFFF, &format, 0, (uint)ev, 0x30000);
+		return hwo;
+	}
+
 	public static float Adsr(float x, float a, float d, float s, float r) {
 		if (x < a) {
 			return x / a;

@@ -29,17 +29,8 @@ namespace Buzzic
 				WriteWAVHeader();
 			}
 
-			tWAVEFORMATEX format = new tWAVEFORMATEX();
-			format.wFormatTag = 1;
-			format.nChannels = 2;
-			format.nSamplesPerSec = 44100;
-			format.wBitsPerSample = 16;
-			format.nBlockAlign = 4;
-			format.nAvgBytesPerSec = 44100 * 4;
 			void* ev = Module.CreateEventA(null, 0, 0, null);
-			HWAVEOUT__* hwo;
-			// CALLBACK_FUNCTION: the device calls Module.waveOutProc, which sets ev.
-			Module.waveOutOpen(&hwo, 0xFFFFFFFF, &format, 0, (uint)ev, 0x30000);
+			HWAVEOUT__* hwo = Module.OpenWaveOut(ev);
 
 			IntPtr data = Marshal.AllocHGlobal(BUFFERS * stepLen * 4);
 			wavehdr_tag* hdr = stackalloc wavehdr_tag[BUFFERS];

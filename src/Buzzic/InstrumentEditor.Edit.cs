@@ -341,10 +341,8 @@ namespace Buzzic
 
 		private unsafe void btnPlay_Click(object sender, EventArgs e)
 		{
-			string error = Module.CompileInstrument(this.ins);
-			if (error != null)
+			if (!Form1.CompileInstrument(this.ins))
 			{
-				MessageBox.Show("Instrument \"" + Module.GetInstrumentName(this.ins) + "\": " + error, "Compile error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
 			}
 			this.dfStackSize.Text = this.ins->stackSize.ToString();
@@ -371,16 +369,7 @@ namespace Buzzic
 		private static unsafe void PlaySamples(short[] samples)
 		{
 			void* done = Module.CreateEventA(null, 0, 0, null);
-			tWAVEFORMATEX format = new tWAVEFORMATEX();
-			format.wFormatTag = 1;
-			format.nChannels = 2;
-			format.nSamplesPerSec = Module.SAMPLE_RATE;
-			format.wBitsPerSample = 16;
-			format.nBlockAlign = 4;
-			format.nAvgBytesPerSec = Module.SAMPLE_RATE * 4;
-			HWAVEOUT__* hwo;
-			// WAVE_MAPPER, CALLBACK_FUNCTION: waveOutProc sets the event given as the instance.
-			Module.waveOutOpen(&hwo, 0xFFFFFFFF, &format, 0, (uint)done, 0x30000);
+			HWAVEOUT__* hwo = Module.OpenWaveOut(done);
 			fixed (short* data = samples)
 			{
 				wavehdr_tag hdr = new wavehdr_tag();
