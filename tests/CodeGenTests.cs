@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -67,11 +66,10 @@ namespace Buzzic.Tests
 			using (var form = new Form1())
 			using (var codeGen = new CodeGen())
 			{
-				Action<string, object> set = (f, v) => typeof(Form1).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, v);
 				form.Show();
 				Field<NumericUpDown>(form, "dfBPM").Value = 300;
-				set("startSeq", 1);
-				set("endSeq", 2);
+				SetField(form, "startSeq", 1);
+				SetField(form, "endSeq", 2);
 				Assert.True((bool)Call(form, "RecompileInstruments"));
 				codeGen.GenerateCode += (s, e) => Call(form, "GenerateCode", s, e);
 				codeGen.Show();
@@ -81,7 +79,7 @@ namespace Buzzic.Tests
 				Assert.DoesNotContain("switch (g[", codeGen.dfCode.Text);
 				short[] expanded = Run(dir, codeGen.dfCode.Text);
 				// The program's own WAV output of the same range.
-				set("writeToWAV", true);
+				SetField(form, "writeToWAV", true);
 				Field<SaveFileDialog>(form, "saveFileDialog2").FileName = dir + "/s.wav";
 				Call(form, "btnPlay_Click", form, EventArgs.Empty);
 				Field<Thread>(form, "playThread").Join();

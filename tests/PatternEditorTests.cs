@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static Buzzic.Tests.TestUtil;
@@ -21,11 +20,6 @@ namespace Buzzic.Tests
 				job(bpe);
 				bpe.Close();
 			}
-		}
-
-		static void Set(object o, string name, object v)
-		{
-			o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, v);
 		}
 
 		[Fact]
@@ -87,8 +81,8 @@ namespace Buzzic.Tests
 				void Interpolate(int marks, int a, int b)
 				{
 					// Shift+click can't be held in a test: the marks are set as tb_MouseDown sets them.
-					Set(bpe, "interpSelection", marks - 1);
-					Set(bpe, "interpPattern", 1);
+					SetField(bpe, "interpSelection", marks - 1);
+					SetField(bpe, "interpPattern", 1);
 					Field<int[]>(bpe, "interpSelectedBoxes")[0] = a;
 					Field<int[]>(bpe, "interpSelectedBoxes")[1] = b;
 					Call(bpe, "btnInterpolate_Click", null, EventArgs.Empty);

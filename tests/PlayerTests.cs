@@ -41,7 +41,7 @@ namespace Buzzic.Tests
 			using (var form = new Form1())
 			{
 				form.Show();
-				typeof(Form1).GetField("writeToWAV", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, true);
+				SetField(form, "writeToWAV", true);
 				Field<SaveFileDialog>(form, "saveFileDialog2").FileName = file;
 				Call(form, "btnPlay_Click", form, EventArgs.Empty);
 				Field<Thread>(form, "playThread").Join();
