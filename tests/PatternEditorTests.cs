@@ -36,6 +36,15 @@ namespace Buzzic.Tests
 				Assert.Equal(new sbyte[] { 0, 0, 0, 57, 0, 127 }, new ArraySegment<sbyte>(Module.g_bytePatterns[1], 0, 6));
 				Assert.Equal("C-5", Field<TextBox[]>(bpe, "tb1")[3].Text);
 				Assert.Equal("Pattern 1", BytePatternsEditor.bytePatternNames[1]);
+
+				// Ctrl+D in a note box removes the row; the key press that the framework sends
+				// after an unsuppressed key down must not clear the row that moved up.
+				var tb1 = Field<TextBox[]>(bpe, "tb1");
+				var down = new KeyEventArgs(Keys.D | Keys.Control);
+				Call(bpe, "tb1_KeyDown", tb1[2], down);
+				if (!down.SuppressKeyPress)
+					Call(bpe, "tb1_KeyPress", tb1[2], new KeyPressEventArgs('\x04'));
+				Assert.Equal(new sbyte[] { 0, 0, 57, 0, 127, 0 }, new ArraySegment<sbyte>(Module.g_bytePatterns[1], 0, 6));
 			});
 		}
 
