@@ -332,7 +332,7 @@ internal partial class Module {
 	public static float Sawtooth(float x) {
 		// _ftol truncates toward zero, so the result is the fractional part. 2.75 gives 0.75, and
 		// -2.75 gives -0.75.
-		x /= ib;
+		x /= TWO_PI;
 		return x - _ftol(x);
 	}
 
@@ -363,9 +363,9 @@ internal partial class Module {
 	}
 
 	public static float NoteToFrequency(sbyte note) {
-		// Uses twelve steps per doubling. Note 45 gives 440 * ib, note 57 gives twice that, and
+		// Uses twelve steps per doubling. Note 45 gives 440 * TWO_PI, note 57 gives twice that, and
 		// note 33 gives half.
-		return (float)Math.Pow(2.0, (note - 45) * 0.0833333358168602f) * ib * 440;
+		return (float)Math.Pow(2.0, (note - 45) * 0.0833333358168602f) * TWO_PI * 440;
 	}
 
 	public static float powf(float _X, float _Y) {

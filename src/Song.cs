@@ -12,8 +12,8 @@ internal partial class Module {
 	public const int MAX_SEQUENCES = 64;
 	public const int MAX_PROGRAM = 1024;
 	public const int MAX_STACK = 64;
-	public const float ib = (float)(2 * Math.PI);
-	public const int cd = 12;
+	public const float TWO_PI = (float)(2 * Math.PI);
+	public const int NOTES_PER_OCTAVE = 12;
 
 	public static float g_masterVolume = 1f;
 	// Samples a step lasts, set from the BPM by Form1.dfBPM_ValueChanged.

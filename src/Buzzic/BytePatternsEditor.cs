@@ -142,7 +142,7 @@ namespace Buzzic
 			int curnote = n - oct * 12 + 3;
 			if(curnote >= 0 && curnote <= 11)
 			{
-				nn = new String[(int)Module.cd];
+				nn = new String[Module.NOTES_PER_OCTAVE];
 				nn[0] = "C-";
 				nn[1] = "C#";
 				nn[2] = "D-";
