@@ -87,8 +87,7 @@ internal partial class Module {
 	public static int IsPowerOfTwo(uint x) {
 		// Zero and one both give 0 because of the x >= 2 test. For example, 8 gives 1 since 7 & 8
 		// == 0, and 6 gives 0 since 5 & 6 == 4.
-		int result = (((x >= 2u) && ((x - 1u & x) == 0u)) ? 1 : 0);
-		return result;
+		return (((x >= 2u) && ((x - 1u & x) == 0u)) ? 1 : 0);
 	}
 
 	/// <summary>
@@ -151,12 +150,12 @@ internal partial class Module {
 	public static unsafe void CompilePushConst(PushConstOperation* op, sbyte* stack, int* count) {
 		*count = 5;
 		*stack = 1;
-		// The four raw bytes of the float at offset 164 are copied unchanged, so the constant
-		// keeps full precision, unlike the truncated operands elsewhere.
-		stack[1] = ((sbyte*)op)[164];
-		stack[2] = ((sbyte*)op)[165];
-		stack[3] = ((sbyte*)op)[166];
-		stack[4] = ((sbyte*)op)[167];
+		// The four raw bytes of the first parameter are copied unchanged, so the constant keeps
+		// full precision, unlike the truncated operands elsewhere.
+		stack[1] = ((sbyte*)op->op.param)[0];
+		stack[2] = ((sbyte*)op->op.param)[1];
+		stack[3] = ((sbyte*)op->op.param)[2];
+		stack[4] = ((sbyte*)op->op.param)[3];
 	}
 
 	public static unsafe void CompilePushStream(PushStreamOperation* op, sbyte* stack, int* count) {
@@ -164,13 +163,13 @@ internal partial class Module {
 		*stack = 0;
 		// The float is truncated to int and then to its low 8 bits. A value of 130.7 becomes 130,
 		// which wraps to -126.
-		stack[1] = (sbyte)(int)*(float*)((byte*)op + 164);
+		stack[1] = (sbyte)(int)op->op.param[0];
 	}
 
 	public static unsafe void CompilePushNote(PushNoteOperation* op, sbyte* stack, int* count) {
 		*count = 2;
 		*stack = 2;
-		stack[1] = (sbyte)(int)*(float*)((byte*)op + 164);
+		stack[1] = (sbyte)(int)op->op.param[0];
 	}
 
 	public static unsafe void CompilePushTime(PushTimeOperation* op, sbyte* stack, int* count) {
@@ -224,21 +223,21 @@ internal partial class Module {
 	}
 
 	/// <summary>
-	/// The opcode is not fixed here but is read from the int at offset 4 of the operation.
+	/// The opcode is not fixed here but is the operation's own type.
 	/// </summary>
 	public static unsafe void CompileFilter(FilterOperation* op, sbyte* stack, int* count) {
 		*count = 1;
-		*stack = (sbyte)*(int*)((byte*)op + 4);
+		*stack = (sbyte)op->op.type;
 	}
 
 	public static unsafe void CompileAdsr(AdsrOperation* op, sbyte* stack, int* count) {
 		*count = 5;
 		*stack = 11;
-		// The four float parameters at offsets 164 to 176 are each truncated to one signed byte.
-		stack[1] = (sbyte)(int)*(float*)((byte*)op + 164);
-		stack[2] = (sbyte)(int)*(float*)((byte*)op + 168);
-		stack[3] = (sbyte)(int)*(float*)((byte*)op + 172);
-		stack[4] = (sbyte)(int)*(float*)((byte*)op + 176);
+		// The four float parameters are each truncated to one signed byte.
+		stack[1] = (sbyte)(int)op->op.param[0];
+		stack[2] = (sbyte)(int)op->op.param[1];
+		stack[3] = (sbyte)(int)op->op.param[2];
+		stack[4] = (sbyte)(int)op->op.param[3];
 	}
 
 	public static unsafe void CompilePan(PanOperation* op, sbyte* stack, int* count) {
@@ -249,21 +248,20 @@ internal partial class Module {
 	public static unsafe void CompileEcho(EchoOperation* op, sbyte* stack, int* count) {
 		*count = 4;
 		*stack = 16;
-		stack[1] = (sbyte)(int)*(float*)((byte*)op + 164);
-		stack[2] = (sbyte)(int)*(float*)((byte*)op + 168);
-		stack[3] = (sbyte)(int)*(float*)((byte*)op + 172);
+		stack[1] = (sbyte)(int)op->op.param[0];
+		stack[2] = (sbyte)(int)op->op.param[1];
+		stack[3] = (sbyte)(int)op->op.param[2];
 	}
 
 	public static unsafe void CompileCompress(CompressOperation* op, sbyte* stack, int* count) {
 		*count = 3;
 		*stack = 8;
-		stack[1] = (sbyte)(int)*(float*)((byte*)op + 164);
+		stack[1] = (sbyte)(int)op->op.param[0];
 		// Both parameters are compared after truncation. When they are equal, count becomes -1
 		// instead of 3, so callers must not treat count as a byte length without checking its
 		// sign.
-		sbyte secondValue = (sbyte)(int)*(float*)((byte*)op + 168);
-		stack[2] = secondValue;
-		if (stack[1] == secondValue) {
+		stack[2] = (sbyte)(int)op->op.param[1];
+		if (stack[1] == stack[2]) {
 			*count = -1;
 		}
 	}
