@@ -1,4 +1,3 @@
-using Microsoft.VisualC;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -13,7 +12,6 @@ namespace Buzzic
 {
 	public partial class InstrumentEditor : Form
 	{
-		[MiscellaneousBits(1)]
 		public struct OperationEditData
 		{
 			public unsafe Operation* op;
@@ -94,13 +92,13 @@ namespace Buzzic
 		{
 			if (val >= 0)
 			{
-				cb.Text = Convert.ToString((int)val);
+				cb.Text = Convert.ToString(val);
 			}
 			else
 			{
 				// Negative values name a byte sequence: -1 selects name 0, -2 selects name 1, and
 				// so on.
-				int index = -1 - (int)val;
+				int index = -1 - val;
 				if (this.byteSequenceNames[index] != null)
 				{
 					cb.Text = this.byteSequenceNames[index];
@@ -126,7 +124,7 @@ namespace Buzzic
 					if (this.byteSequenceNames[index].Equals(cb.Text))
 					{
 						found = true;
-						result = (sbyte)(-1 - (sbyte)index);
+						result = (sbyte)(-1 - index);
 					}
 					index++;
 				}
@@ -150,7 +148,7 @@ namespace Buzzic
 			return result;
 		}
 
-		protected override unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -160,7 +158,7 @@ namespace Buzzic
 				}
 				if (this.hFont != null)
 				{
-					Module.DeleteObject((void*)this.hFont);
+					Module.DeleteObject(this.hFont);
 					// Cleared so a second Dispose does not delete the GDI font twice.
 					this.hFont = null;
 				}
@@ -427,24 +425,13 @@ namespace Buzzic
 
 		private void contextMenu1_Popup(object sender, EventArgs e)
 		{
-			bool enabled;
-			if (this.focusedOper >= 0 || this.focusedLine >= 0)
-			{
-				enabled = true;
-			}
-			else
-			{
-				enabled = false;
-			}
-			this.menuItemDelete.Enabled = enabled;
+			this.menuItemDelete.Enabled = this.focusedOper >= 0 || this.focusedLine >= 0;
 		}
 
 		private void InstrumentEditor_Closed(object sender, EventArgs e)
 		{
-			Point location = base.Location;
-			InstrumentEditor.lastWinPos = location;
-			Size size = base.Size;
-			InstrumentEditor.lastWinSize = size;
+			InstrumentEditor.lastWinPos = base.Location;
+			InstrumentEditor.lastWinSize = base.Size;
 		}
 
 		private void InstrumentEditor_Load(object sender, EventArgs e)
@@ -467,19 +454,19 @@ namespace Buzzic
 				// such as a half-typed entry; the empty catch then leaves the instrument byte
 				// unchanged.
 				sbyte comboStreamValue = this.GetComboStreamValue(cb);
-                // Note, note length and volume share this handler and write to bytes 129, 130 and
-                // 131 of the instrument.
+                // Note, note length and volume share this handler, each writing its own field of
+                // the instrument.
                 if (cb == this.cmbNote)
 				{
-					*((sbyte*)this.ins + 129) = comboStreamValue;
+					this.ins->note = comboStreamValue;
 				}
 				if (cb == this.cmbNoteLen)
 				{
-					*((sbyte*)this.ins + 130) = comboStreamValue;
+					this.ins->noteLen = comboStreamValue;
 				}
 				if (cb == this.cmbVolume)
 				{
-					*((sbyte*)this.ins + 131) = comboStreamValue;
+					this.ins->volume = comboStreamValue;
 				}
 			}
 			catch (Exception)
