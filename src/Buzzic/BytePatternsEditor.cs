@@ -76,7 +76,6 @@ namespace Buzzic
 		private void BytePatternsEditor_Load(object sender, System.EventArgs e)
 		{
 			TextBox tbx;
-			Color tcol;
 
 			// Added from 15 down to 0 because Dock Top places the last added control topmost,
 			// leaving row 0 at the top.
@@ -88,8 +87,7 @@ namespace Buzzic
 				// Shading rows 0, 4, 8 and 12 marks groups of four.
 				if(i % 4 == 0)
 				{
-					tcol = Color.FromArgb(240,240,240);
-					tbx.BackColor = tcol;
+					tbx.BackColor = Color.FromArgb(240,240,240);
 				}
 				tbx.BorderStyle = BorderStyle.None;
 				// Value boxes tab after the note-name boxes (80 to 95 versus 40 to 55).
@@ -106,8 +104,7 @@ namespace Buzzic
 				panelPatternNotes.Controls.Add(tbx);
 				if(i % 4 == 0)
 				{
-					tcol = Color.FromArgb(240,240,240);
-					tbx.BackColor = tcol;
+					tbx.BackColor = Color.FromArgb(240,240,240);
 				}
 				tbx.BorderStyle = BorderStyle.None;
 				tbx.TabIndex = i + 40;
@@ -182,14 +179,11 @@ namespace Buzzic
 		/// </summary>
 		void RemoveLine(int k)
 		{
-			int nextLine;
-
 			if(cmbCurPattern.SelectedIndex >= 0)
 			{
 				for(int i = k; i < 15; i++)
 				{
-					nextLine = i + 1;
-					tb[i].Text = tb[nextLine].Text;
+					tb[i].Text = tb[i + 1].Text;
 				}
 				tb[15].Text = string.Empty;
 			}
@@ -197,16 +191,13 @@ namespace Buzzic
 
 		void AddLine(int k)
 		{
-			int prevLine;
-
 			if(cmbCurPattern.SelectedIndex >= 0)
 			{
 				// Copies bottom-up so no row is overwritten before it moves; the old row 15 is
 				// lost.
 				for(int i = 15; i > k; i--)
 				{
-					prevLine = i - 1;
-					tb[i].Text = tb[prevLine].Text;
+					tb[i].Text = tb[i - 1].Text;
 				}
 				tb[k].Text = string.Empty;
 			}
@@ -216,13 +207,13 @@ namespace Buzzic
 		{
 			int tabno = Convert.ToInt32(((TextBox)sender).Tag);
 
-			// 40 and 38 are Down and Up; movement wraps between rows 0 and 15.
-			if(e.KeyValue == 40)
+			// Movement wraps between rows 0 and 15.
+			if(e.KeyValue == (int)Keys.Down)
 			{
 				tb[(tabno + 1) % 16].Focus();
 				e.Handled = true;
 			}
-			if(e.KeyValue == 38)
+			if(e.KeyValue == (int)Keys.Up)
 			{
 				TextBox ttb;
 				if(tabno > 0)
@@ -279,8 +270,8 @@ namespace Buzzic
 
 			int tabno = Convert.ToInt32(((TextBox)sender).Tag);
 
-			// Delete (46) and Backspace (8) clear the row.
-			if(e.KeyValue == 46 || e.KeyValue == 8)
+			// Delete and Backspace clear the row.
+			if(e.KeyValue == (int)Keys.Delete || e.KeyValue == (int)Keys.Back)
 			{
 				lastNoteGotFromNoteTextBox = -1;
 				tb[tabno].Text = string.Empty;
@@ -288,12 +279,12 @@ namespace Buzzic
 				e.Handled = true;
 			}
 
-			if(e.KeyValue == 40)
+			if(e.KeyValue == (int)Keys.Down)
 			{
 				tb1[(tabno + 1) % 16].Focus();
 				e.Handled = true;
 			}
-			if(e.KeyValue == 38)
+			if(e.KeyValue == (int)Keys.Up)
 			{
 				TextBox ttb;
 				if(tabno > 0)
