@@ -198,7 +198,7 @@ namespace Buzzic
 
 			// correct
 			if(*v < r)
-				*v=(SByte)(((SByte)(*v))+1);
+				*v=(SByte)(*v+1);
 		}
 
 		private void btnBytePatterns_Click(object sender, System.EventArgs e)
@@ -214,7 +214,7 @@ namespace Buzzic
 			if(patNo >= 0 && patNo < 10)
 				return((char)(patNo+'0'));
 			else
-                return((char)(patNo+'a'-((int)10)));
+                return((char)(patNo+'a'-10));
 		}
 
 		unsafe private void StopPlayingNotification(object sender,EventArgs e)
@@ -295,9 +295,7 @@ namespace Buzzic
 
 		private void panelByte_DoubleClick(object sender, System.EventArgs e)
 		{
-			Point pos = Control.MousePosition;
-			pos = panelByte.PointToClient(pos);
-			Point p = pos;
+			Point p = panelByte.PointToClient(Control.MousePosition);
 
 			// Only double-clicks on the header row rename a sequence.
 			if(p.Y/CELL_Y == 0)
@@ -408,15 +406,15 @@ namespace Buzzic
 			if(e.Button == MouseButtons.Left)
 			{
 				// normal selection
-				int y = Math.Max(Math.Min(e.X/CELL_X+byteScrollHor.Value-1,Module.g_byteSequencesCount-1),0);
-				int x = Math.Max(Math.Min(e.Y/CELL_Y+byteScroll.Value-1,255),0);
+				int x = Math.Max(Math.Min(e.X/CELL_X+byteScrollHor.Value-1,Module.g_byteSequencesCount-1),0);
+				int y = Math.Max(Math.Min(e.Y/CELL_Y+byteScroll.Value-1,255),0);
 
 				// A negative drag start means no drag is in progress, so the first move with the
 				// button held anchors the selection.
 				if(selectionDragStart.X < 0)
-					selectionDragStart = selectionStart = new Point(y,x);
+					selectionDragStart = selectionStart = new Point(x,y);
 
-				selectionEnd = new Point(y,x);
+				selectionEnd = new Point(x,y);
 
 				// update -> redraw cube
 				RedrawByteSequences();
