@@ -54,20 +54,20 @@ internal partial class Module {
 		return Array.Find(OpKinds, k => k.Type == type);
 	}
 
-	public static float my_fabs(float p0) {
-		return fabsf(p0);
+	public static float my_fabs(float x) {
+		return fabsf(x);
 	}
 
-	public static float my_sin(float p0) {
-		return sinf(p0);
+	public static float my_sin(float x) {
+		return sinf(x);
 	}
 
-	public static float pow2(float p0) {
-		return powf(2f, p0);
+	public static float pow2(float x) {
+		return powf(2f, x);
 	}
 
-	public static float my_sqrt(float p0) {
-		return sqrtf(p0);
+	public static float my_sqrt(float x) {
+		return sqrtf(x);
 	}
 
 	/// <summary>

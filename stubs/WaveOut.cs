@@ -37,31 +37,31 @@ internal partial class Module {
 		}
 	}
 
-	public static unsafe void* CreateEventA(_SECURITY_ATTRIBUTES* p0, int p1, int p2, sbyte* p3) {
-		return (void*)NewHandle(new EventWaitHandle(p2 != 0, p1 != 0 ? EventResetMode.ManualReset : EventResetMode.AutoReset));
+	public static unsafe void* CreateEventA(_SECURITY_ATTRIBUTES* eventAttributes, int manualReset, int initialState, sbyte* name) {
+		return (void*)NewHandle(new EventWaitHandle(initialState != 0, manualReset != 0 ? EventResetMode.ManualReset : EventResetMode.AutoReset));
 	}
 
-	public static unsafe int SetEvent(void* p0) {
-		EventWaitHandle e = Get<EventWaitHandle>(p0);
+	public static unsafe int SetEvent(void* ev) {
+		EventWaitHandle e = Get<EventWaitHandle>(ev);
 		return e != null && e.Set() ? 1 : 0;
 	}
 
 	/// <summary>Returns 0 when the event was set, 0x102 (WAIT_TIMEOUT) when the time ran out.</summary>
-	public static unsafe uint WaitForSingleObject(void* p0, uint p1) {
-		EventWaitHandle e = Get<EventWaitHandle>(p0);
+	public static unsafe uint WaitForSingleObject(void* handle, uint milliseconds) {
+		EventWaitHandle e = Get<EventWaitHandle>(handle);
 		if (e == null) {
 			return 0xFFFFFFFF;
 		}
-		return e.WaitOne(p1 == 0xFFFFFFFF ? -1 : (int)p1) ? 0u : 0x102u;
+		return e.WaitOne(milliseconds == 0xFFFFFFFF ? -1 : (int)milliseconds) ? 0u : 0x102u;
 	}
 
-	public static unsafe int CloseHandle(void* p0) {
+	public static unsafe int CloseHandle(void* handle) {
 		lock (handles) {
 			object o;
-			if (!handles.TryGetValue((int)p0, out o)) {
+			if (!handles.TryGetValue((int)handle, out o)) {
 				return 0;
 			}
-			handles.Remove((int)p0);
+			handles.Remove((int)handle);
 			if (o is IDisposable) {
 				((IDisposable)o).Dispose();
 			}
@@ -69,12 +69,12 @@ internal partial class Module {
 		}
 	}
 
-	public static unsafe uint waveOutOpen(HWAVEOUT__** p0, uint p1, tWAVEFORMATEX* p2, uint p3, uint p4, uint p5) {
+	public static unsafe uint waveOutOpen(HWAVEOUT__** hwo, uint deviceId, tWAVEFORMATEX* format, uint callback, uint instance, uint flags) {
 		WaveDevice device = new WaveDevice();
-		device.instance = p4;
-		device.bytesPerSecond = p2->nAvgBytesPerSec;
+		device.instance = instance;
+		device.bytesPerSecond = format->nAvgBytesPerSec;
 		int handle = NewHandle(device);
-		*p0 = (HWAVEOUT__*)handle;
+		*hwo = (HWAVEOUT__*)handle;
 		Thread thread = new Thread(() => PlayDevice((HWAVEOUT__*)handle, device));
 		thread.IsBackground = true;
 		thread.Start();
@@ -104,39 +104,39 @@ internal partial class Module {
 		}
 	}
 
-	public static unsafe uint waveOutPrepareHeader(HWAVEOUT__* p0, wavehdr_tag* p1, uint p2) {
-		p1->dwFlags |= WHDR_PREPARED;
+	public static unsafe uint waveOutPrepareHeader(HWAVEOUT__* hwo, wavehdr_tag* hdr, uint size) {
+		hdr->dwFlags |= WHDR_PREPARED;
 		return 0;
 	}
 
-	public static unsafe uint waveOutUnprepareHeader(HWAVEOUT__* p0, wavehdr_tag* p1, uint p2) {
-		p1->dwFlags &= ~WHDR_PREPARED;
+	public static unsafe uint waveOutUnprepareHeader(HWAVEOUT__* hwo, wavehdr_tag* hdr, uint size) {
+		hdr->dwFlags &= ~WHDR_PREPARED;
 		return 0;
 	}
 
-	public static unsafe uint waveOutWrite(HWAVEOUT__* p0, wavehdr_tag* p1, uint p2) {
-		WaveDevice device = Get<WaveDevice>(p0);
+	public static unsafe uint waveOutWrite(HWAVEOUT__* hwo, wavehdr_tag* hdr, uint size) {
+		WaveDevice device = Get<WaveDevice>(hwo);
 		if (device == null) {
 			return 5;
 		}
 		lock (device) {
-			p1->dwFlags &= ~WHDR_DONE;
-			device.queue.Enqueue((IntPtr)p1);
+			hdr->dwFlags &= ~WHDR_DONE;
+			device.queue.Enqueue((IntPtr)hdr);
 			Monitor.PulseAll(device);
 		}
 		return 0;
 	}
 
 	/// <summary>Stops playing: every buffer still queued is marked done and reported at once.</summary>
-	public static unsafe uint waveOutReset(HWAVEOUT__* p0) {
-		WaveDevice device = Get<WaveDevice>(p0);
+	public static unsafe uint waveOutReset(HWAVEOUT__* hwo) {
+		WaveDevice device = Get<WaveDevice>(hwo);
 		if (device == null) {
 			return 5;
 		}
 		lock (device) {
 			while (device.queue.Count > 0) {
 				((wavehdr_tag*)device.queue.Dequeue())->dwFlags |= WHDR_DONE;
-				waveOutProc(p0, 957, device.instance, 0, 0);
+				waveOutProc(hwo, 957, device.instance, 0, 0);
 			}
 			device.playedUntil = 0;
 			Monitor.PulseAll(device);
@@ -144,8 +144,8 @@ internal partial class Module {
 		return 0;
 	}
 
-	public static unsafe uint waveOutClose(HWAVEOUT__* p0) {
-		WaveDevice device = Get<WaveDevice>(p0);
+	public static unsafe uint waveOutClose(HWAVEOUT__* hwo) {
+		WaveDevice device = Get<WaveDevice>(hwo);
 		if (device == null) {
 			return 5;
 		}
@@ -153,7 +153,7 @@ internal partial class Module {
 			device.closed = true;
 			Monitor.PulseAll(device);
 		}
-		CloseHandle(p0);
+		CloseHandle(hwo);
 		return 0;
 	}
 }
