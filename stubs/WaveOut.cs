@@ -1,7 +1,7 @@
 // Stand-in for the Windows sound device (the waveOut functions) and the event functions. No sound
 // comes out: each written buffer is held for as long as it would play, then marked done
-// (WHDR_DONE) and reported to the first commit's Module.waveOutProc as WOM_DONE. Handles are small
-// integers, so that they survive the uint parameters.
+// (WHDR_DONE) and reported to Module.waveOutProc as WOM_DONE. Handles are small integers, so that
+// they survive the uint parameters.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
