@@ -130,13 +130,13 @@ namespace Buzzic
 			int oct, nnoct;
 
 			nnoct = n - 45;
-			oct = nnoct / 12 + 4;
+			oct = nnoct / Module.NOTES_PER_OCTAVE + 4;
 			if(n < 45)
-				oct = 3 - (44 - n) / 12;
+				oct = 3 - (44 - n) / Module.NOTES_PER_OCTAVE;
 			if(oct < 0)
 				return string.Empty;
 
-			int curnote = n - oct * 12 + 3;
+			int curnote = n - oct * Module.NOTES_PER_OCTAVE + 3;
 			if(curnote >= 0 && curnote <= 11)
 			{
 				nn = new String[Module.NOTES_PER_OCTAVE];
@@ -317,7 +317,7 @@ namespace Buzzic
 					{
 						// With octave 4, Z gives 0 + 48 - 3 = 45 (C-4) and Q gives 57 (C-5). A
 						// negative result counts as no note.
-						lastNoteGotFromNoteTextBox = i + octave * 12 - 3;
+						lastNoteGotFromNoteTextBox = i + octave * Module.NOTES_PER_OCTAVE - 3;
 						if(lastNoteGotFromNoteTextBox > 127)
 							lastNoteGotFromNoteTextBox = 127;
 						e.Handled = true;
